@@ -1,0 +1,96 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using TELBEZO.SYTAREX.OverlapEngine;
+using Xunit;
+
+namespace TELBEZO.Tests
+{
+    public class SchedulerDisplayTests
+    {
+        static readonly DateTime T0 = new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc);
+
+        static string Entry(string id, int offset, int duration)
+        {
+            return string.Format("<MethodResource ID=\"{0}\" Index=\"1\" MethodStartUTC=\"{1:o}\" BeginUTC=\"{2:o}\" EndUTC=\"{3:o}\" Offset=\"0\" Duration=\"{4}\"/>",
+                id, T0, T0.AddSeconds(offset), T0.AddSeconds(offset + duration), duration);
+        }
+
+        // A from 0 s and B from 40 s, each 30 s on the instrument and 10 s on the PAL.
+        static readonly string Status = "<OverlapStatus><Instrument>" + Entry("A", 0, 30) + Entry("B", 40, 30) +
+            "</Instrument><PAL>" + Entry("A", 0, 10) + Entry("B", 40, 10) + "</PAL><Resource/></OverlapStatus>";
+
+        static Bitmap Render(string drawMode)
+        {
+            using (SchedulerDisplay display = new SchedulerDisplay())
+            {
+                display.OverlapStatusXml = Status;
+                ((ComboBox)display.Controls.Find("cboDrawMode", true)[0]).SelectedIndex = drawMode == "Stacked" ? 1 : 0;
+                Control timeline = display.Controls.Find("overlapEngineDisplay", true)[0];
+                Bitmap bitmap = new Bitmap(400, 150);
+                timeline.DrawToBitmap(bitmap, new Rectangle(0, 0, 400, 150));
+                return bitmap;
+            }
+        }
+
+        static void AssertColor(Color expected, Color actual)
+        {
+            Assert.Equal(expected.ToArgb(), actual.ToArgb());
+        }
+
+        // At zoom 2 one second is two pixels: B's instrument bar spans x 80..140.
+        [Fact]
+        public void PackedDrawsBothInstrumentEntriesOnTheFirstRow()
+        {
+            using (Bitmap bitmap = Render("Packed"))
+            {
+                AssertColor(Color.LightSalmon, bitmap.GetPixel(45, 36));
+                AssertColor(Color.MediumAquamarine, bitmap.GetPixel(125, 36));
+                AssertColor(Color.MediumAquamarine, bitmap.GetPixel(95, 66));
+            }
+        }
+
+        [Fact]
+        public void StackedDrawsEachInstrumentEntryOnItsOwnRowAboveItsPalEntries()
+        {
+            using (Bitmap bitmap = Render("Stacked"))
+            {
+                AssertColor(Color.LightSalmon, bitmap.GetPixel(45, 36));
+                AssertColor(Color.Black, bitmap.GetPixel(125, 36));
+                AssertColor(Color.MediumAquamarine, bitmap.GetPixel(125, 96));
+                AssertColor(Color.MediumAquamarine, bitmap.GetPixel(95, 126));
+            }
+        }
+
+        static void Invoke(Type attribute)
+        {
+            foreach (MethodInfo m in typeof(SchedulerDisplay).GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                if (m.IsDefined(attribute, false))
+                    m.Invoke(null, new object[] { typeof(SchedulerDisplay) });
+            }
+        }
+
+        [Fact]
+        public void RegisterWritesTheControlKeysAndUnregisterRemovesThem()
+        {
+            string clsid = @"CLSID\" + typeof(SchedulerDisplay).GUID.ToString("B");
+            Invoke(typeof(ComRegisterFunctionAttribute));
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(clsid))
+            {
+                Assert.NotNull(key.OpenSubKey("Control"));
+                Assert.Equal("131457", key.OpenSubKey("MiscStatus").GetValue(""));
+                Assert.Equal("{6e1f3a52-9c4b-4d1e-a7c2-3b5d8f0e4a61}", key.OpenSubKey("TypeLib").GetValue(""));
+                Assert.Equal("1.0", key.OpenSubKey("Version").GetValue(""));
+            }
+            Invoke(typeof(ComUnregisterFunctionAttribute));
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(clsid))
+            {
+                Assert.Empty(key.GetSubKeyNames());
+            }
+        }
+    }
+}
