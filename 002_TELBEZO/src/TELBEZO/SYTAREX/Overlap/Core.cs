@@ -316,7 +316,7 @@ namespace TELBEZO.SYTAREX.Overlap
 
         private void OnErrorEvent(object sender, ErrorEventArgs args)
         {
-            if (args.Error != palLastError.OK)
+            if (args.Error != palError.palErrorNoError)
             {
                 this.RaiseError(new ErrorArgs(palLastError.Unknown, args.Description));
             }

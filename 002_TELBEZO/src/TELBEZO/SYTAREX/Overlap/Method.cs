@@ -72,8 +72,9 @@ namespace TELBEZO.SYTAREX.Overlap
       MethodType result;
       if (containsOverlapatoms)
       {
-        // An overlap method with stored timing runs as Timing. Without timing, it runs as Topup.
-        result = IsTimingInfoAvailable() ? MethodType.Timing : MethodType.Topup;
+        // An overlap method with stored timing runs as Overlap. Without timing, it runs as Timing,
+        // which records its timing.
+        result = IsTimingInfoAvailable() ? MethodType.Overlap : MethodType.Timing;
       }
       else
       {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
-using DRASAREX.CommonDalClasses;
 using DRASAREX.Debugging;
 
 namespace TELBEZO.SYTAREX.Overlap

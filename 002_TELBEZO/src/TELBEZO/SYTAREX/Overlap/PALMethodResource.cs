@@ -32,7 +32,7 @@ namespace TELBEZO.SYTAREX.Overlap
         /// </summary>
         private readonly AutoResetEvent stopSet = new AutoResetEvent(false);
         /// <summary>
-        /// Signalled by OnErrorEvent when the driver reports palNoError; it releases the wait after
+        /// Signalled by OnErrorEvent when the driver reports palErrorNoError; it releases the wait after
         /// each SendAtom.
         /// </summary>
         private readonly AutoResetEvent atomDone = new AutoResetEvent(false);
@@ -405,7 +405,7 @@ namespace TELBEZO.SYTAREX.Overlap
         {
             // Any other code is passed on as an error, but the pending wait is not released, so
             // Execute continues only when that wait times out.
-            if (args.Error == palError.palNoError)
+            if (args.Error == palError.palErrorNoError)
             {
                 atomDone.Set();                
             }

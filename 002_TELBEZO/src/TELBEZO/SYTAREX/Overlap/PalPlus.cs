@@ -80,6 +80,8 @@ namespace TELBEZO.SYTAREX.Overlap
             localIAtom = (caldeRen.IAtom)localDriver;
             localIStatus = (caldeRen.IStatus)localDriver;
             localIMethod = (caldeRen.IMethod)localDriver;
+            localDriver.StatusEvent += OnStatusEventHandler;
+            localDriver.ErrorEvent += OnErrorEventHandler;
         }
 		#endregion
 

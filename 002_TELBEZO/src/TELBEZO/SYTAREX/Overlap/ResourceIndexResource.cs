@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRASAREX.Debugging;
-using DRASAREX.Unity;
 using System.Xml;
 using System.Text;
 

@@ -5,8 +5,7 @@ namespace TELBEZO.SYTAREX.Overlap
     using System.Collections;
     using System.Xml;
 
-    using DRASAREX.DevComponent;
-    using DRASAREX.Debugging;
+        using DRASAREX.Debugging;
 
     internal class ResourceVirtualResource
     {

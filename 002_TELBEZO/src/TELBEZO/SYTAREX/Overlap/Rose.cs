@@ -89,7 +89,7 @@ namespace TELBEZO.SYTAREX.Overlap
             atomList.Add(atom);
 
             localDriver.SendAtom(atom);
-            // Only an ECmdOk reply from OnErrorEvent or the Set in AbortRun releases this wait.
+            // Only a no-error reply from OnErrorEvent or the Set in AbortRun releases this wait.
             // Any other reply is passed to RaiseError and the worker keeps waiting.
             atomDone.WaitOne();
           }
@@ -128,7 +128,7 @@ namespace TELBEZO.SYTAREX.Overlap
 
     private void OnErrorEvent(object sender, ErrorEventArgs args)
     {
-      if (args.Error == PalDriverError.ECmdOk)
+      if (args.Error == palError.palErrorNoError)
       {
         atomDone.Set();
       }

@@ -1,5 +1,4 @@
 using System;
-using DRASAREX.CommonDalClasses;
 using DRASAREX.Debugging;
 
 namespace TELBEZO.SYTAREX.Overlap

@@ -1,8 +1,6 @@
 using System;
 using DRASAREX.Debugging;
-using DRASAREX.Unity;
 using System.Xml;
-using TELBEZO.AIM.AutoSampler;
 
 namespace TELBEZO.SYTAREX.Overlap
 {
