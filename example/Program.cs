@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using TELBEZO.SYTAREX.Overlap;
 using TELBEZO.SYTAREX.OverlapEngine;
 using TELBEZO.SYTAREX.Security;
 
@@ -19,9 +21,22 @@ namespace TELBEZO.Example
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: digest-add|digest-verify FILE KEY XPATH | tikey TEXT | display FILE | register | unregister");
+                Console.Error.WriteLine("usage: digest-add|digest-verify FILE KEY XPATH | tikey TEXT | display FILE | register | unregister | preview LATESTPAL TIMING METHODLIST | run LATESTPAL TIMING METHODLIST [stop|abort]");
                 return 2;
             }
+            try
+            {
+                return Run(args);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
+                return 1;
+            }
+        }
+
+        static int Run(string[] args)
+        {
             IEnhancedDigest digest = new EnhancedDigest();
             switch (args[0])
             {
@@ -42,6 +57,12 @@ namespace TELBEZO.Example
                     return 0;
                 case "unregister":
                     Register(typeof(ComUnregisterFunctionAttribute));
+                    return 0;
+                case "preview":
+                    Preview(File.ReadAllText(args[1]), File.ReadAllText(args[2]), File.ReadAllText(args[3]));
+                    return 0;
+                case "run":
+                    RunList(File.ReadAllText(args[1]), File.ReadAllText(args[2]), File.ReadAllText(args[3]), args.Length > 4 ? args[4] : "");
                     return 0;
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
@@ -84,6 +105,84 @@ namespace TELBEZO.Example
                     using (RegistryKey sub = key.OpenSubKey(name))
                         Console.WriteLine("  " + name + " = " + sub.GetValue(""));
                 }
+            }
+        }
+    
+        /// <summary>
+        /// Plans the list without a device and prints the parse result and the schedule.
+        /// </summary>
+        static void Preview(string latestPal, string timing, string methodList)
+        {
+            CMainEngine engine = new CMainEngine();
+            try
+            {
+                engine.InitializeForPreview(latestPal, timing);
+                string overlapPreview;
+                Console.WriteLine(engine.Preview(methodList, out overlapPreview));
+                Console.WriteLine(overlapPreview);
+            }
+            finally
+            {
+                engine.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Runs the list on the device stand-in, printing every event, and optionally stops or
+        /// aborts it once the first method has started; then prints the final state.
+        /// </summary>
+        static void RunList(string latestPal, string timing, string methodList, string interrupt)
+        {
+            const string SyringeSize = "100";
+            caldeRen.ControlClass device = new caldeRen.ControlClass(SyringeSize);
+            CMainEngine engine = new CMainEngine();
+            ManualResetEvent started = new ManualResetEvent(false);
+            ManualResetEvent idle = new ManualResetEvent(false);
+            bool ran = false;
+            engine.RunStatusChanged += () =>
+            {
+                palRunStatus status = engine.RunStatus;
+                Console.WriteLine("RunStatusChanged: " + status);
+                if (status == palRunStatus.Running) ran = true;
+                if (status == palRunStatus.Idle && ran) idle.Set();
+            };
+            engine.MethodStarted += id => { Console.WriteLine("MethodStarted: " + id); started.Set(); };
+            engine.MethodFinished += id => Console.WriteLine("MethodFinished: " + id);
+            engine.Injected += id => Console.WriteLine("Injected: " + id);
+            engine.OverlapStatusChanged += () => Console.WriteLine("OverlapStatusChanged: " + engine.OverlapStatus);
+            engine.TimingInformationChanged += () => Console.WriteLine("TimingInformationChanged");
+            try
+            {
+                Console.WriteLine("Device syringe size: " + SyringeSize);
+                engine.Initialize(latestPal, timing, device);
+                if (engine.RunStatus != palRunStatus.Idle)
+                {
+                    Console.WriteLine("Initialize left the engine " + engine.RunStatus + " (Mono cannot wrap the driver); calling its Init step directly.");
+                    typeof(CMainEngine).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(engine, new object[] { latestPal, timing, device });
+                }
+                palParseMethod result = engine.AddMethodList(methodList);
+                Console.WriteLine("AddMethodList: " + result);
+                if (result == palParseMethod.OK)
+                {
+                    if (interrupt.Length > 0 && started.WaitOne(TimeSpan.FromMinutes(2)))
+                    {
+                        Console.WriteLine(interrupt == "abort" ? "AbortRun" : "StopRun");
+                        if (interrupt == "abort") engine.AbortRun(); else engine.StopRun();
+                    }
+                    idle.WaitOne(TimeSpan.FromMinutes(5));
+                }
+                palLastError error;
+                string description;
+                engine.GetLastError(out error, out description);
+                Console.WriteLine("RunStatus: " + engine.RunStatus);
+                Console.WriteLine("LastError: " + (int)error + " " + error + " " + description);
+                Console.WriteLine("OverlapStatus: " + engine.OverlapStatus);
+                Console.WriteLine("TimingInformation: " + engine.TimingInformation);
+            }
+            finally
+            {
+                engine.Dispose();
             }
         }
     }

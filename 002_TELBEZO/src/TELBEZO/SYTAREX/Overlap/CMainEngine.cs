@@ -716,7 +716,7 @@ namespace TELBEZO.SYTAREX.Overlap
 
             // 절대 자원 해제 절대 주석 달지 말아라
             
-            TimingInformation timingInformation = TELBEZO.SYTAREX.Overlap.TimingInformation.Instance();
+            TimingInformation timingInformation = TELBEZO.SYTAREX.Overlap.TimingInformation.IsNull() ? null : TELBEZO.SYTAREX.Overlap.TimingInformation.Instance();
 
             if (timingInformation != null)
             {
@@ -724,7 +724,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 timingInformation.Dispose();
             }
 
-            PalDriver palDriver = PalDriver.Instance();
+            PalDriver palDriver = PalDriver.IsNull() ? null : PalDriver.Instance();
 
             if (palDriver != null)
             {
@@ -738,7 +738,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 atomParser.Dispose();
             }
 
-            LatestPal latestPalData = LatestPal.Instance();
+            LatestPal latestPalData = LatestPal.IsNull() ? null : LatestPal.Instance();
 
             if (latestPalData != null)
             {
