@@ -171,6 +171,8 @@ namespace TELBEZO.Example
                         if (interrupt == "abort") engine.AbortRun(); else engine.StopRun();
                     }
                     idle.WaitOne(TimeSpan.FromMinutes(5));
+                    // After a stop the engine is Idle while the step that was running goes on to its end.
+                    if (interrupt.Length > 0) Thread.Sleep(2000);
                 }
                 palLastError error;
                 string description;
