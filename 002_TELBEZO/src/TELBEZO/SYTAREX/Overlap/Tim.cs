@@ -49,7 +49,6 @@ namespace TELBEZO.SYTAREX.Overlap
 
         private readonly Queue methodQueue = Queue.Synchronized(new Queue());
         private PalDriver localDriver;
-        private Method activeMethod;
         /// <summary>
         /// Set by AbortRun and cleared by Start; while set, the run thread stops and errors are not
         /// reported.
@@ -216,7 +215,6 @@ namespace TELBEZO.SYTAREX.Overlap
         /// </summary>
         private void RunMethod(Method method)
         {
-            activeMethod = method;
             method.PrepareForTimingInformation();
             RaiseMethodStarted(new MethodIDEventArgs(method.ExternalID));
 
@@ -270,7 +268,6 @@ namespace TELBEZO.SYTAREX.Overlap
             list.CalculateTimeSpans();
             TimingInformation.Instance().AddActionBlockList(method.TimingInformationID, list.DocumentElement);
             RaiseMethodFinished(new MethodIDEventArgs(method.ExternalID));
-            activeMethod = null;
         }
 
         private static string Seconds(double seconds)
@@ -289,7 +286,6 @@ namespace TELBEZO.SYTAREX.Overlap
                 localDriver.StatusInfo -= OnStatusEvent;
             }
 
-            activeMethod = null;
             RaiseDone(new DoneEventArgs(localDriver));
             localDriver = null;
         }
