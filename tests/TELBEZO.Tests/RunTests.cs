@@ -176,6 +176,22 @@ namespace TELBEZO.Tests
         }
 
         [Fact]
+        public void MethodErrorOfAPlainMethodIsReportedAsItsStatus()
+        {
+            using (Host host = new Host(Data("timing.xml")))
+            {
+                Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("normal-list.xml").Replace("ASPIRATE(", "SPIN(")));
+                host.WaitFor("RunStatus Idle");
+                AssertInOrder(host.Events, "Started Wash-1", "RunStatus Error", "RunStatus Aborting", "RunStatus Idle");
+                palLastError error;
+                string description;
+                host.Engine.GetLastError(out error, out description);
+                Assert.Equal(1000 + (int)caldeRen.palStatus.palStatusMethError, (int)error);
+                Assert.DoesNotContain("Started Wash-2", host.Events);
+            }
+        }
+
+        [Fact]
         public void ListForAnotherSyringeIsRefused()
         {
             using (Host host = new Host(Data("timing.xml"), "250"))
