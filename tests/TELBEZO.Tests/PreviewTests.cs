@@ -60,6 +60,19 @@ namespace TELBEZO.Tests
         }
 
         [Fact]
+        public void NextMethodIsPlannedInsideALongWaitOnTheNextPlace()
+        {
+            string xml;
+            Assert.Equal(palParseMethod.OK, Preview(Data("method-list.xml").Replace("WAIT_OVL(2)", "WAIT_OVL(20)"), out xml));
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            XmlNode firstOfSecond = doc.SelectSingleNode("/OverlapStatus/PAL/MethodResource[@ID='Sample-2' and @Index='1']");
+            XmlNode lastOfFirst = doc.SelectSingleNode("/OverlapStatus/PAL/MethodResource[@ID='Sample-1' and @Index='3']");
+            Assert.True(Utc(firstOfSecond, "BeginUTC") < Utc(lastOfFirst, "BeginUTC"));
+            Assert.Equal("2", doc.SelectSingleNode("/OverlapStatus/Resource/MethodResource[@ID='Sample-2']/@ResourceIndex").Value);
+        }
+
+        [Fact]
         public void MalformedAtomGivesBadAtomAndAnEmptyPreview()
         {
             string xml;

@@ -102,6 +102,8 @@ namespace TELBEZO.Tests
                 string timing = host.Engine.TimingInformation;
                 Assert.Contains("<OverlapMethod TimingInformationID=\"TI-Incubate-1\">", timing);
                 Assert.Matches("Property=\"Duration\" Value=\"2\\.[0-9]+\"", timing);
+                // The PAL block that WAIT_OVL(2) closes ends when the wait begins.
+                Assert.Matches("WAIT_OVL\\(2\\)\" Type=\"Supported\"><ActionBlock Index=\"1\" Type=\"PAL\" Property=\"Duration\" Value=\"[01](\\.[0-9]+)?\"", timing);
                 Assert.Matches("Property=\"InjectDuration\" Value=\"0\\.[0-9]+\"", timing);
             }
         }

@@ -211,7 +211,8 @@ namespace TELBEZO.SYTAREX.Overlap
         /// <summary>
         /// Carries out the method's atoms, writing into each atom's action blocks the seconds since
         /// the method began at which the atom starts (Offset) and ends (Duration), then stores the
-        /// list as the method's timing information.
+        /// list as the method's timing information. The blocks that a WAIT_OVL closes end when the
+        /// wait begins: the PAL is free during the wait.
         /// </summary>
         private void RunMethod(Method method)
         {
@@ -248,6 +249,8 @@ namespace TELBEZO.SYTAREX.Overlap
                 }
                 else if (atomValue.StartsWith("WAIT_OVL("))
                 {
+                    while (atom.HasCloseActionBlock)
+                        atom.SetDuration(Seconds(start));
                     double wait = Convert.ToDouble(atom.GetParameterValue(1), CultureInfo.InvariantCulture);
                     abortRun.WaitOne(TimeSpan.FromSeconds(wait), false);
                 }
