@@ -5,7 +5,7 @@ namespace TELBEZO.SYTAREX.Overlap
     using System.Collections;
     using System.Xml;
 
-        using DRASAREX.Debugging;
+    using DRASAREX.Debugging;
 
     internal class ResourceVirtualResource
     {
