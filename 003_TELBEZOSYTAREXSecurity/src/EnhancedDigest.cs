@@ -223,8 +223,8 @@ namespace TELBEZO.SYTAREX.Security
 		private string CalculateDigest(string textToDigest, string secretKey)
 		{
 			SHA256Managed hash = new SHA256Managed();
-			//use ASCII so each character is hashed as a single byte.
-			byte[] enc = hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes((textToDigest+secretKey)));
+			//use UTF-8 so every character is hashed; ASCII text gives the same bytes as before.
+			byte[] enc = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes((textToDigest+secretKey)));
 			return Convert.ToBase64String(enc, 0, enc.Length);
 		}
 	

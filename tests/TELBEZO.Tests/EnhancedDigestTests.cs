@@ -19,6 +19,10 @@ namespace TELBEZO.Tests
             Assert.True(digest.VerifyDigest(signed, "secret", "Method"));
             Assert.False(digest.VerifyDigest(signed, "other", "Method"));
             Assert.False(digest.VerifyDigest(signed.Replace("SET_BUSY(5)", "SET_BUSY(6)"), "secret", "Method"));
+
+            string accented = digest.AddDigest(Xml.Replace("\"A\"", "\"Probe-\u00e4\""), "secret", "Method");
+            Assert.True(digest.VerifyDigest(accented, "secret", "Method"));
+            Assert.False(digest.VerifyDigest(accented.Replace("\u00e4", "\u00f6"), "secret", "Method"));
         }
 
         [Fact]
