@@ -154,10 +154,13 @@ namespace TELBEZO.Example
             try
             {
                 Console.WriteLine("Device syringe size: " + SyringeSize);
-                engine.Initialize(latestPal, timing, device);
-                if (engine.RunStatus != palRunStatus.Idle)
+                try
                 {
-                    Console.WriteLine("Initialize left the engine " + engine.RunStatus + " (Mono cannot wrap the driver); calling its Init step directly.");
+                    engine.Initialize(latestPal, timing, device);
+                }
+                catch (PlatformNotSupportedException)
+                {
+                    Console.WriteLine("Initialize: Mono cannot wrap the driver; calling its Init step directly.");
                     typeof(CMainEngine).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic)
                         .Invoke(engine, new object[] { latestPal, timing, device });
                 }

@@ -16,12 +16,12 @@ namespace TELBEZO.Tests
             return File.ReadAllText(Path.Combine(Path.GetDirectoryName(new Uri(typeof(PreviewTests).Assembly.CodeBase).LocalPath), "data", name));
         }
 
-        static palParseMethod Preview(string methodList, out string overlapPreview)
+        static palParseMethod Preview(string methodList, out string overlapPreview, string timing = null)
         {
             CMainEngine engine = new CMainEngine();
             try
             {
-                engine.InitializeForPreview(Data("latest-pal.xml"), Data("timing.xml"));
+                engine.InitializeForPreview(Data("latest-pal.xml"), timing ?? Data("timing.xml"));
                 return engine.Preview(methodList, out overlapPreview);
             }
             finally
@@ -70,6 +70,18 @@ namespace TELBEZO.Tests
             XmlNode lastOfFirst = doc.SelectSingleNode("/OverlapStatus/PAL/MethodResource[@ID='Sample-1' and @Index='3']");
             Assert.True(Utc(firstOfSecond, "BeginUTC") < Utc(lastOfFirst, "BeginUTC"));
             Assert.Equal("2", doc.SelectSingleNode("/OverlapStatus/Resource/MethodResource[@ID='Sample-2']/@ResourceIndex").Value);
+        }
+
+        [Fact]
+        public void ActionBlockOfAnUnknownTypeIsLeftOut()
+        {
+            string xml;
+            string timing = Data("timing.xml").Replace("<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"/>",
+                "<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"><ActionBlock Index=\"5\" Type=\"Robot\" Property=\"Offset\" Value=\"2.2\"/></ATOM>");
+            Assert.Equal(palParseMethod.OK, Preview(Data("method-list.xml"), out xml, timing));
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            Assert.Equal(4, doc.SelectNodes("/OverlapStatus/PAL/MethodResource").Count);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -31,11 +32,15 @@ namespace TELBEZO.Tests
             Engine.MethodFinished += id => Add(events, "Finished " + id);
             Engine.TimingInformationChanged += () => Add(events, "TimingInformationChanged");
             Engine.OverlapStatusChanged += () => Add(events, "OverlapStatusChanged");
-            Engine.Initialize(Data("latest-pal.xml"), timing, Device);
-            // Mono cannot wrap the driver, so Initialize leaves the engine uninitialized: take the
-            // step it takes next.
-            if (Engine.RunStatus != palRunStatus.Idle)
+            try
+            {
+                Engine.Initialize(Data("latest-pal.xml"), timing, Device);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Mono cannot wrap the driver: take the step Initialize takes next.
                 typeof(CMainEngine).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Engine, new object[] { Data("latest-pal.xml"), timing, Device });
+            }
             lock (events) events.Clear();
         }
 
@@ -115,6 +120,8 @@ namespace TELBEZO.Tests
             {
                 List<string> statusWhileRunning = new List<string>();
                 host.Engine.MethodStarted += id => { lock (statusWhileRunning) statusWhileRunning.Add(host.Engine.OverlapStatus); };
+                int secondSubscriber = 0;
+                host.Engine.OverlapStatusChanged += () => Interlocked.Increment(ref secondSubscriber);
                 Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("method-list.xml")));
                 host.WaitFor("Finished Sample-2");
                 host.WaitFor("RunStatus Idle");
@@ -125,6 +132,8 @@ namespace TELBEZO.Tests
                 Assert.Equal("SET_TEMP(4,Cooler)", replies[1]);
                 AssertInOrder(replies, "TRANSP_VIAL(Tray1,5,Cooler,1,0)", "INJECT(2,Injector)", "TRANSP_VIAL(Tray1,6,Cooler,1,0)");
                 Assert.Contains("<MethodResource ID=\"Sample-2\" Index=\"4\"", statusWhileRunning[0]);
+                Assert.Contains("OverlapStatusChanged", host.Events);
+                Assert.True(secondSubscriber > 0);
             }
         }
 
@@ -147,7 +156,10 @@ namespace TELBEZO.Tests
         [Fact]
         public void AbortRunAbortsTheDeviceAndEmptiesTheQueues()
         {
-            using (Host host = new Host(Data("timing.xml")))
+            // A second instrument step, so the two are each other's siblings.
+            string timing = Data("timing.xml").Replace("<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"/>",
+                "<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"><ActionBlock Index=\"5\" Type=\"Instrument\" Property=\"Offset\" Value=\"2.2\"/></ATOM>");
+            using (Host host = new Host(timing))
             {
                 Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("method-list.xml")));
                 host.WaitFor("Started Sample-1");
@@ -174,6 +186,62 @@ namespace TELBEZO.Tests
                 Assert.Equal(2000 + (int)caldeRen.palError.palErrUnknownAtom, (int)error);
                 Assert.Equal("Unknown atom: SPIN(Wash1)", description);
                 Assert.DoesNotContain("Started Sample-2", host.Events);
+            }
+        }
+
+        [Fact]
+        public void MethodTheDeviceRefusesIsReportedAndEndsTheRun()
+        {
+            using (Host host = new Host(Data("timing.xml")))
+            {
+                // Another client starts a method on the device as the run begins.
+                MSXML2.DOMDocument40Class other = new MSXML2.DOMDocument40Class();
+                other.loadXML("<Method><ATOMLINE>" + string.Concat(Enumerable.Repeat("<ATOM>WASH(Wash1)</ATOM>", 40)) + "</ATOMLINE></Method>");
+                host.Engine.RunStatusChanged += () => { if (host.Engine.RunStatus == palRunStatus.Running) host.Device.StartMethod(other, ""); };
+                Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("normal-list.xml")));
+                host.WaitFor("RunStatus Idle");
+                AssertInOrder(host.Events, "RunStatus Running", "RunStatus Error", "RunStatus Aborting", "RunStatus Idle");
+                palLastError error;
+                string description;
+                host.Engine.GetLastError(out error, out description);
+                Assert.Equal(palLastError.Unknown, error);
+                Assert.Contains("Wash-1", description);
+                Assert.DoesNotContain("Started Wash-1", host.Events);
+            }
+        }
+
+        [Fact]
+        public void StopDuringATimingRunLeavesTheNextListToRunAlone()
+        {
+            using (Host host = new Host("<TimingInformation/>"))
+            {
+                Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("method-list.xml")));
+                host.WaitFor("Started Sample-1");
+                host.Engine.StopRun();
+                host.WaitFor("RunStatus Idle");
+                host.WaitFor("Finished Sample-1");
+                Thread.Sleep(500);
+                Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("normal-list.xml")));
+                host.WaitFor("Finished Wash-2");
+                Thread.Sleep(1000);
+                Assert.Single(host.Events.FindAll(e => e == "Started Wash-1"));
+                Assert.Single(host.Events.FindAll(e => e == "Finished Wash-1"));
+                Assert.DoesNotContain("RunStatus Error", host.Events);
+            }
+        }
+
+        [Fact]
+        public void InitializeReportsItsFailureAndRefusesASecondCall()
+        {
+            CMainEngine engine = new CMainEngine();
+            try
+            {
+                Assert.Throws<ArgumentNullException>(() => engine.Initialize(Data("latest-pal.xml"), Data("timing.xml"), null));
+                Assert.Throws<COMException>(() => engine.Initialize(Data("latest-pal.xml"), Data("timing.xml"), null));
+            }
+            finally
+            {
+                engine.Dispose();
             }
         }
 

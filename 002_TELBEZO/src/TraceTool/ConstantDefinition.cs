@@ -12,7 +12,7 @@ namespace TraceTool
     /// </summary>
     public struct COPYDATASTRUCT
    {
-       public Int32 dwData;
+       public IntPtr dwData;
        public Int32 cbData;
        public string lpData;
    }

@@ -138,13 +138,12 @@ namespace TELBEZO.SYTAREX.Overlap
             // For transport vial atoms, we need to set the resource actionblock close.
             if (this.IsTransportVial())
             {
-                // Writes the same close time into the Resource Duration; this uses the offset
-                // field, which ends up holding that node.
-                offset = localAtom.SelectSingleNode(ActionBlockResourceDuration);
-                if (offset != null)
+                // Writes the same close time into the Resource Duration.
+                XmlNode resourceDuration = localAtom.SelectSingleNode(ActionBlockResourceDuration);
+                if (resourceDuration != null)
                 {
-                    offset.Value = value;
-                } // if ( offset != null )
+                    resourceDuration.Value = value;
+                } // if ( resourceDuration != null )
             }
 
             // We need to ensure that we don't set the duration of any of the parent atoms.
@@ -180,8 +179,6 @@ namespace TELBEZO.SYTAREX.Overlap
         {
             get
             {
-                // A Resource Duration set through SetDuration can leave this true on TRANSP_VIAL
-                // atoms.
                 return offset != null;
             }
         }

@@ -52,11 +52,10 @@ namespace TELBEZO.SYTAREX.Overlap
 
         public string GetParamaterIndexValue(int index)
         {
-            // index equal to Count passes this check and then throws from the list, and a negative
-            // index is not rejected here.
-            if (paramList.Count == 0 || index > paramList.Count)
+            // The index starts at 0, as the callers use it; a negative index throws from the list.
+            if (paramList.Count == 0 || index >= paramList.Count)
             {
-                throw new ArgumentOutOfRangeException("index", string.Format("index must be a number between 1 and {0}", paramList.Count));
+                throw new ArgumentOutOfRangeException("index", string.Format("index must be a number between 0 and {0}", paramList.Count - 1));
             }
 
             return paramList[index].Value;

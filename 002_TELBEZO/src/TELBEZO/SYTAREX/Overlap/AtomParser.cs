@@ -145,7 +145,11 @@ namespace TELBEZO.SYTAREX.Overlap
 		{
 			// Managed resources.
 			
-			instance = null;
+			lock(SyncLock)
+			{
+				if(instance == this)
+					instance = null;
+			}
 
 		}
 		

@@ -119,9 +119,11 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 OverlapStatusHandler handler = OverlapStatusChanged;
 
-                // BeginInvoke runs the handlers on a pool thread, so the distributor is not
+                // BeginInvoke runs each handler on a pool thread, so the distributor is not
                 // blocked by the client; the lock guards only the read of the delegate.
-                if (handler != null) handler.BeginInvoke(null, null);
+                if (handler != null)
+                    foreach (OverlapStatusHandler target in handler.GetInvocationList())
+                        target.BeginInvoke(null, null);
             }
         }
 
@@ -169,8 +171,8 @@ namespace TELBEZO.SYTAREX.Overlap
             if (disposed)
                 throw new ObjectDisposedException(GetType().Name);
 
-            // Every exception is logged and swallowed here, including the COMExceptions for
-            // repeated or conflicting calls, so the caller sees no failure.
+            // Every exception is logged and passed on to the caller, including the COMExceptions
+            // for repeated or conflicting calls.
             try
             {
                 switch (initMode)
@@ -208,12 +210,13 @@ namespace TELBEZO.SYTAREX.Overlap
             catch (Exception err)
             {
                 Debug.LogError(err.ToString());
+                throw;
             }
         }
                 
 
         /// <summary>
-        /// Unlike Initialize, exceptions here reach the caller.
+        /// As with Initialize, exceptions here reach the caller.
         /// </summary>
         public void InitializeForPreview(string latestPalXml,
                                             string timingInformationXml)

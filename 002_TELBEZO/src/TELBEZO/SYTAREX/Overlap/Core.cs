@@ -129,10 +129,11 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 EventHandler<ErrorArgs> handler = this.localError;
 
-                // Runs the handler asynchronously so the thread raising the error does not wait on
+                // Runs each handler asynchronously so the thread raising the error does not wait on
                 // subscribers.
                 if (handler != null)
-                    handler.BeginInvoke(this, args, null, null);
+                    foreach (EventHandler<ErrorArgs> target in handler.GetInvocationList())
+                        target.BeginInvoke(this, args, null, null);
             }
 
         }
@@ -216,7 +217,8 @@ namespace TELBEZO.SYTAREX.Overlap
         /// <summary>
         /// Sends every queued method in order, then ends when the queue is empty. Methods added
         /// afterwards are not sent until Start runs again. A rejected method clears the rest of the
-        /// queue, and the exception is logged here rather than passed to the caller of Start.
+        /// queue, and the exception is logged and raised as Error rather than passed to the caller
+        /// of Start.
         /// </summary>
         private void RunThreadWorker()
         {
@@ -246,6 +248,7 @@ namespace TELBEZO.SYTAREX.Overlap
             catch (Exception e)
             {
                 Debug.LogError(e.ToString());
+                this.RaiseError(new ErrorArgs(palLastError.Unknown, e.Message));
             }
         }
 

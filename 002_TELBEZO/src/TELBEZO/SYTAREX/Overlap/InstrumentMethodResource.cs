@@ -237,6 +237,10 @@ namespace TELBEZO.SYTAREX.Overlap
 
         public void Abort()
         {
+            // A step that is already aborted returns at once; this ends the recursion between
+            // instrument steps that are each other's siblings.
+            if (aborted)
+                return;
             // Unlike SignalToStop, abort applies even while executing.
             aborted = true;
             stopSet.Set();
@@ -256,8 +260,7 @@ namespace TELBEZO.SYTAREX.Overlap
                         {
                             ((ResourceMethodResource)ms).Abort();
                         }
-                        // Siblings here can be other instrument steps, which are aborted too; a
-                        // sibling's own list never contains this step, so the recursion ends.
+                        // Siblings here can be other instrument steps, which are aborted too.
                         if (ms is InstrumentMethodResource)
                         {
                             ((InstrumentMethodResource)ms).Abort();

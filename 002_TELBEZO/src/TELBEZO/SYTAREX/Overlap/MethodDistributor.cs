@@ -390,13 +390,13 @@ namespace TELBEZO.SYTAREX.Overlap
                 engine.Error -= OnError;
                 engine.Injected -= OnInjected;
             }
-            if (runSync != null)
+            if (runSync != null && distributeMethods != null)
             {
 
                 Debug.LogWarning("runSync.Set()");
                 runSync.Set();
             }
-            else
+            else if (runSync == null)
             {
                 // This branch is never reached, because runSync is assigned when the field is
                 // declared and is never set to null.
@@ -534,14 +534,14 @@ namespace TELBEZO.SYTAREX.Overlap
         /// <summary>
         /// runSync is set so a worker blocked in a Run method wakes up and sees exitThread.
         /// Otherwise Join would wait until the engine finished. Join must not run on the worker
-        /// thread itself.
+        /// thread itself. Without a worker nothing is set, since no worker would reset it.
         /// </summary>
         private void StopDistribution()
         {
-            exitThread.Set();
-            runSync.Set();
             if (distributeMethods != null)
             {
+                exitThread.Set();
+                runSync.Set();
                 distributeMethods.Join();
                 distributeMethods = null;
             }

@@ -23,12 +23,10 @@ namespace TELBEZO.SYTAREX.Overlap
         private void CreateMethodResources(Method method)
         {
             TimingInformation timingInformation = TimingInformation.Instance();
+            // Empty when TimingInformation is missing.
+            methodResources = new ArrayList();
             if (timingInformation != null)
             {
-                // Left null when TimingInformation is missing, so enumerating an instance built
-                // then throws.
-                methodResources = new ArrayList();
-
                 string methodId = method.TimingInformationID;
                 // get the referenced Timing Information/Method
                 XmlNode timingMethod = timingInformation.OverlapMethod(methodId);
@@ -111,9 +109,9 @@ namespace TELBEZO.SYTAREX.Overlap
                 {
                     currentPALResource = (PalMethodResource)resource;
                 }
-                // An unknown Type yields null, which is still added to the list and fails the
-                // MethodResource casts later.
-                methodResources.Add(resource);
+                // An unknown Type yields null, which is not added.
+                if (resource != null)
+                    methodResources.Add(resource);
             }
             else if (methodResource is InstrumentMethodResource)
             {

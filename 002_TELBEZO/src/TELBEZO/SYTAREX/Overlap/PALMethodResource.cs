@@ -161,6 +161,8 @@ namespace TELBEZO.SYTAREX.Overlap
 
         public void SignalToStop(bool lastResource)
         {
+            // Checked before this resource's thread ends, since its finally clears the siblings.
+            bool siblingsHandleReset = GetSiblingsHandleReset();
             stopSet.Set();
             stopped = true;
 
@@ -188,7 +190,6 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 // Only when no sibling is still running does this resource abort the shared
                 // driver; a running sibling is left to handle the reset.
-                bool siblingsHandleReset = GetSiblingsHandleReset();
                 Debug.LogWarning(string.Format("{0} {1} siblingsHandleReset {2}", this.ExternalID, this.Index, siblingsHandleReset));
                 if (!siblingsHandleReset)
                 {
@@ -265,10 +266,12 @@ namespace TELBEZO.SYTAREX.Overlap
             }
             finally
             {
-                // This runs on every exit, including a thread abort, so unsubscribing, completion
-                // handling and TaskCompleted always happen once the thread ends.
+                // This runs on every exit, including a thread abort, so unsubscribing, the end of
+                // IsExecuting, completion handling and TaskCompleted always happen once the thread
+                // ends.
                 siblings.Clear();
                 UnsubscribeDriverEvents();
+                isExecuting = false;
                 Run();
                 taskCompleted = true;
             }

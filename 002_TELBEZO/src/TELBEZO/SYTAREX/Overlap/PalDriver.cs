@@ -133,6 +133,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 catch (COMException ex)
                 {
                     DRASAREX.Debugging.Debug.LogError(ex.ToString());
+                    throw;
                 }
                 finally
                 {
@@ -142,8 +143,7 @@ namespace TELBEZO.SYTAREX.Overlap
                     if (intPointer != IntPtr.Zero) Marshal.Release(intPointer);
                 }
 
-                // Runs after the try block, so a connected driver is required even after a logged
-                // COM failure.
+                // Runs after the try block; a COM failure above has already been passed on.
                 if (driverWrapper.Configured != palConnect.palConnectOnline)
                 {
                     DRASAREX.Debugging.Debug.LogError("The driver must be initialized and connected.");

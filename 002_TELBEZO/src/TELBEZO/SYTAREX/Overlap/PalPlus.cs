@@ -21,17 +21,20 @@ namespace TELBEZO.SYTAREX.Overlap
 
 		public event EventHandler<StatusEventArgs> IDriver_StatusEvent
 		{
-			// Synchronized on an instance accessor locks on this, not on syncLock, yet it changes
-			// the same field as StatusInfo.
-			[MethodImpl(MethodImplOptions.Synchronized)]
+			// Locks on syncLock, as StatusInfo does, since both change the same field.
 			add
 			{
-				statusInfoEvent += value;
+				lock (syncLock)
+				{
+					statusInfoEvent += value;
+				}
 			}
-			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				statusInfoEvent -= value;
+				lock (syncLock)
+				{
+					statusInfoEvent -= value;
+				}
 			}
 		}
 

@@ -24,9 +24,11 @@ namespace TELBEZO.SYTAREX.Overlap
 
         public DateTime FindFit(DateTime startFitTime, PalMethodResource methodResource)
         {
-            // Does not need to be locked; done by caller
-            DateTime fitTime = MethodResourceHelper.FindFit<PalMethodResource>(startFitTime, methodResource, vrPAL);
-            return fitTime;
+            // Locked, since a completed task is removed from the list on its own thread.
+            lock (syncLock)
+            {
+                return MethodResourceHelper.FindFit<PalMethodResource>(startFitTime, methodResource, vrPAL);
+            }
         }
 
         public void Schedule(PalMethodResource methodResource)

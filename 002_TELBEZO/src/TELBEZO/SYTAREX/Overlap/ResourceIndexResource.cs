@@ -35,10 +35,11 @@ namespace TELBEZO.SYTAREX.Overlap
         }
         public DateTime FindFit(DateTime startFitTime, ResourceMethodResource methodResource)
         {
-            // Reads resourceList under the helper's own lock, not under syncLock, so it is not
-            // serialised against Schedule or removal.
-            DateTime result = MethodResourceHelper.FindFit<ResourceMethodResource>(startFitTime, methodResource, resourceList);
-            return result;
+            // Locked against Schedule and the removal of a completed task.
+            lock (syncLock)
+            {
+                return MethodResourceHelper.FindFit<ResourceMethodResource>(startFitTime, methodResource, resourceList);
+            }
         }
 
         public void StartTask()

@@ -102,11 +102,11 @@ namespace TELBEZO.SYTAREX.Overlap
             stopSet.Set();
             if (taskRun != null)
             {
-                runSleep.Set();
                 // Interrupt breaks a thread that is blocked in a wait. It is caught as
                 // ThreadInterruptedException below, and the finally block still signals
-                // completion.
+                // completion. It comes before runSleep is set, so it reaches the waiting thread.
                 taskRun.Interrupt();
+                runSleep.Set();
             }
             else
             {
@@ -191,7 +191,9 @@ namespace TELBEZO.SYTAREX.Overlap
             finally
             {
                 // Completion is raised in finally, so it fires exactly once per started thread,
-                // including on abort, interrupt or an early stop.
+                // including on abort, interrupt or an early stop. An interrupt still pending is
+                // taken here, so it cannot fire inside the completion handlers.
+                try { Thread.Sleep(0); } catch (ThreadInterruptedException) { }
                 siblings.Clear();
 
                 base.Run(); // signal completion

@@ -61,8 +61,10 @@ namespace TELBEZO.SYTAREX.Overlap
       if ( localDriver == null )
       {
         localDriver = driver;
+        // A confirmation left over from an aborted run must not confirm this run's first command.
+        atomDone.Reset();
 
-        Thread scheduleThread =
+        scheduleThread =
           new Thread(new ThreadStart(ScheduleThreadWorker));
         scheduleThread.Name = "ScheduleThreadWorker";
         scheduleThread.Start();
@@ -201,8 +203,9 @@ namespace TELBEZO.SYTAREX.Overlap
           vrManager.Abort();
         }
         localDriver.AbortAndWait();
-        // The flag is reset before OnDone so that OnDone's abort check passes and Done can be
-        // raised when the buffers are empty.
+        // The worker has seen the flag once it has ended. The flag is reset before OnDone so that
+        // OnDone's abort check passes and Done can be raised when the buffers are empty.
+        scheduleThread.Join();
         abortRun.Reset();
         OnDone(null, null);
       }
@@ -429,9 +432,10 @@ namespace TELBEZO.SYTAREX.Overlap
         EventHandler<ErrorArgs> ev = localError;
         if ( ev != null )
         {
-          // BeginInvoke runs subscribers on a pool thread, so the raising thread does not wait for
-          // them.
-          ev.BeginInvoke( /*sender=*/ this, /*args=*/ args, null, null);
+          // BeginInvoke runs each subscriber on a pool thread, so the raising thread does not wait
+          // for them.
+          foreach (EventHandler<ErrorArgs> target in ev.GetInvocationList())
+            target.BeginInvoke( /*sender=*/ this, /*args=*/ args, null, null);
         }
       }
     }
@@ -478,7 +482,8 @@ namespace TELBEZO.SYTAREX.Overlap
         ev = localOverlapStatusChanged;
       if ( ev != null )
       {
-        ev.BeginInvoke ( /*sender=*/ this, /*args=*/ args, null, null);
+        foreach (EventHandler<OverlapStatusChangedArgs> target in ev.GetInvocationList())
+          target.BeginInvoke ( /*sender=*/ this, /*args=*/ args, null, null);
       }
     }
 
@@ -549,6 +554,7 @@ namespace TELBEZO.SYTAREX.Overlap
     private static Rose instance;
     private bool disposed;
     private PalDriver localDriver;
+    private Thread scheduleThread;
     private VirtualResourceManager vrManager;
 
     private XmlDocument lastOverlapStatus;

@@ -120,7 +120,8 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 EventHandler<ErrorArgs> handler = localError;
                 if (handler != null)
-                    handler.BeginInvoke(this, args, null, null);
+                    foreach (EventHandler<ErrorArgs> target in handler.GetInvocationList())
+                        target.BeginInvoke(this, args, null, null);
             }
         }
 

@@ -95,6 +95,7 @@ namespace TELBEZO.SYTAREX.Overlap
             // Done handlers from the individual resources raise it later through OnDone.
             if (BuffersEmpty)
             {
+                running = false;
                 RaiseDone(new DoneEventArgs(localDriver));
                 localDriver = null;
             }
