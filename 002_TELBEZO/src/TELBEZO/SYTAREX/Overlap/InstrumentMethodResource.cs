@@ -195,13 +195,14 @@ namespace TELBEZO.SYTAREX.Overlap
         {
             // This event is never set, so each wait simply lasts 250 ms and stop or abort is
             // noticed within that time.
-            AutoResetEvent waitCanceler = new AutoResetEvent(false);
-
-            // BeginTime is compared against UTC now, so it must be stored in UTC.
-            while (DateTime.Now.ToUniversalTime() < BeginTime &&
-                 stopped == false && aborted == false)
+            using (AutoResetEvent waitCanceler = new AutoResetEvent(false))
             {
-                waitCanceler.WaitOne(250, false);
+                // BeginTime is compared against UTC now, so it must be stored in UTC.
+                while (DateTime.Now.ToUniversalTime() < BeginTime &&
+                     stopped == false && aborted == false)
+                {
+                    waitCanceler.WaitOne(250, false);
+                }
             }
 
         }

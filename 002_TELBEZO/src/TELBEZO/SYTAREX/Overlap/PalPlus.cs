@@ -40,17 +40,20 @@ namespace TELBEZO.SYTAREX.Overlap
 
 		public event EventHandler<ErrorEventArgs> IDriver_ErrorEvent
 		{
-			// Synchronized on an instance accessor locks on this, not on syncLock, yet it changes
-			// the same field as ErrorInfo.
-			[MethodImpl(MethodImplOptions.Synchronized)]
+			// Locks on syncLock, as ErrorInfo does, since both change the same field.
 			add
 			{
-				errorInfoEvent += value;
+				lock (syncLock)
+				{
+					errorInfoEvent += value;
+				}
 			}
-			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				errorInfoEvent -= value;
+				lock (syncLock)
+				{
+					errorInfoEvent -= value;
+				}
 			}
 		}
 
@@ -157,11 +160,16 @@ namespace TELBEZO.SYTAREX.Overlap
 			
             // The driver's result is cast to the local enum, which relies on both enums sharing
             // numeric values.
-            palMethodValidate retval = (palMethodValidate)localIMethod.StartMethod(doc, arguments);
-			// This releases the document's wrapper whatever its reference count, so doc must not
-			// be used after this line.
-			System.Runtime.InteropServices.Marshal.FinalReleaseComObject(doc);
-			return retval;
+			try
+			{
+				return (palMethodValidate)localIMethod.StartMethod(doc, arguments);
+			}
+			finally
+			{
+				// This releases the document's wrapper whatever its reference count, also when the
+				// driver throws, so doc must not be used after this line.
+				System.Runtime.InteropServices.Marshal.FinalReleaseComObject(doc);
+			}
 		}
 
 		/* AbortMethod stops the running method / should also be called to reset the pump controller.*/
@@ -276,7 +284,7 @@ namespace TELBEZO.SYTAREX.Overlap
 		    EventHandler<SyringSizeEventArgs> syringeSizedChanged = SyringeSizeChanged;
 		    if (syringeSizedChanged != null)
 		    {
-                SyringeSizeChanged(this, args);
+                syringeSizedChanged(this, args);
 		    }
 		}
 

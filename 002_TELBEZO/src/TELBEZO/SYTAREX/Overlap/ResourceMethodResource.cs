@@ -205,12 +205,14 @@ namespace TELBEZO.SYTAREX.Overlap
         /// </summary>
         private void WaitForStart()
         {
-            AutoResetEvent startSet = new AutoResetEvent(false);
-            // The loop polls every 250 ms and compares UTC now with BeginTime, so a stop or abort
-            // is noticed within about a quarter second. If BeginTime is already past, it returns
-            // at once.
-            while (DateTime.Now.ToUniversalTime() < BeginTime && !stopped && !aborted)
-                startSet.WaitOne(250, false);
+            using (AutoResetEvent startSet = new AutoResetEvent(false))
+            {
+                // The loop polls every 250 ms and compares UTC now with BeginTime, so a stop or
+                // abort is noticed within about a quarter second. If BeginTime is already past, it
+                // returns at once.
+                while (DateTime.Now.ToUniversalTime() < BeginTime && !stopped && !aborted)
+                    startSet.WaitOne(250, false);
+            }
         }
 
         /// <summary>

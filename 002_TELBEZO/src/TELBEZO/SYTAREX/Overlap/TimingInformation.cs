@@ -153,8 +153,8 @@ namespace TELBEZO.SYTAREX.Overlap
 
         public override string ToString()
         {
-            // Throws when nothing has been loaded or added yet.
-            return timingInfoDoc.OuterXml;
+            // Empty when nothing has been loaded or added yet.
+            return timingInfoDoc == null ? string.Empty : timingInfoDoc.OuterXml;
         }
 
         /// <summary>
