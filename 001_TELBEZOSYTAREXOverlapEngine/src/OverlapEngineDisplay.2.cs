@@ -91,6 +91,11 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 						}
 						catch (XmlException)
 						{
+							// The previous document is not drawn for text that is not XML, and the
+							// caller learns of the error.
+							doc.RemoveAll();
+							Invalidate();
+							throw;
 						}
 						Invalidate();
 					}
@@ -208,11 +213,15 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			{
 				if (nl.Count > 0)
 				{
+					int widest = 0;
 					foreach (XmlNode node in nl)
 					{
 						DrawStacked(gfx, enableBorder, zoom, showLabel, node, ref y);
+						widest = Math.Max(widest, totalWidth);
 						y += 20; // Add a padding between two OverlapStatus element
 					}
+					// The scroll width is that of the widest block, not of the last one.
+					totalWidth = widest;
 				}
 				else // Single OverlapStatus element without MSRR.....
 				{
@@ -289,11 +298,15 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			{
 				if (nl.Count > 0)
 				{
+					int widest = 0;
 					foreach (XmlNode node in nl)
 					{
 						DrawPacked(gfx, enableBorder, zoom, showLabel, node, ref y);
+						widest = Math.Max(widest, totalWidth);
 						y += 10; // Add a padding between two OverlapStatus element
 					}
+					// The scroll width is that of the widest block, not of the last one.
+					totalWidth = widest;
 				}
 				else // Single OverlapStatus element without MSRR.....
 				{
@@ -381,14 +394,16 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 				{
 					PointF pf1 = new PointF(w, 0);
 					PointF pf2 = new PointF(w, totalHeight);
-					gfx.DrawLine(new Pen(Color.Yellow), pf1, pf2);
+					using (Pen pen = new Pen(Color.Yellow))
+						gfx.DrawLine(pen, pf1, pf2);
 				}
 				else
 				{
 					w = 0;
 					PointF pf1 = new PointF(w, 0);
 					PointF pf2 = new PointF(w, totalHeight);
-					gfx.DrawLine(new Pen(Color.Red), pf1, pf2);
+					using (Pen pen = new Pen(Color.Red))
+						gfx.DrawLine(pen, pf1, pf2);
 				}
 			}
 		}
@@ -486,6 +501,7 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 				{
 					components.Dispose();
 				}
+				timer.Dispose();
 			}
 			base.Dispose( disposing );
 		}

@@ -153,11 +153,14 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 					label += " Index: " + resIdxVal;
 				}
 
-				System.Drawing.StringFormat stringaling = new System.Drawing.StringFormat();
-				stringaling.Alignment = System.Drawing.StringAlignment.Center;
-				stringaling.LineAlignment = System.Drawing.StringAlignment.Center;
-				// The label is centred on the bar, and its font scales with zoom.
-				gfx.DrawString(label, new System.Drawing.Font("Arial", 5 * this.zoom), System.Drawing.Brushes.White, x + (w / 2), y + (h / 2), stringaling);
+				using (System.Drawing.StringFormat stringaling = new System.Drawing.StringFormat())
+				using (System.Drawing.Font font = new System.Drawing.Font("Arial", 5 * this.zoom))
+				{
+					stringaling.Alignment = System.Drawing.StringAlignment.Center;
+					stringaling.LineAlignment = System.Drawing.StringAlignment.Center;
+					// The label is centred on the bar, and its font scales with zoom.
+					gfx.DrawString(label, font, System.Drawing.Brushes.White, x + (w / 2), y + (h / 2), stringaling);
+				}
 			}
 		}
 
@@ -168,7 +171,7 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			float firstx = System.Convert.ToSingle(span.TotalSeconds) * zoom;
 			float firstw = System.Xml.XmlConvert.ToSingle(first.Attributes.GetNamedItem("Duration").Value) * zoom;
 			// The connector runs from where the first reservation ends to where the second begins.
-			// Its width is zero or negative when they overlap.
+			// Its width is zero when they touch and negative when they overlap.
 			float wStart = firstx + firstw;
 			utc = System.Xml.XmlConvert.ToDateTime(second.Attributes.GetNamedItem("BeginUTC").Value, System.Xml.XmlDateTimeSerializationMode.Utc);
 			span = utc.Subtract(firstMSUTC);
@@ -184,6 +187,10 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 					gfx.FillPath(fillBrush, path);
 				}
 			}
+
+			// Reservations that touch leave no width for the gloss, which a gradient cannot fill.
+			if (rectHalf.Width == 0)
+				return;
 
 			using (System.Drawing.Drawing2D.GraphicsPath path = this.CreateTopRoundRectangle(rectHalf, 4))
 			{
@@ -280,7 +287,8 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 						formatter.LineAlignment = System.Drawing.StringAlignment.Center;
 						formatter.FormatFlags = System.Drawing.StringFormatFlags.DirectionVertical;
 
-						gfx.DrawString(startDate.Add(System.TimeSpan.FromSeconds(i)).ToLocalTime().ToLongTimeString(), new System.Drawing.Font("Arial", 5 * this.zoom), System.Drawing.Brushes.White, ii, totalHeight, formatter);
+						using (System.Drawing.Font font = new System.Drawing.Font("Arial", 5 * this.zoom))
+							gfx.DrawString(startDate.Add(System.TimeSpan.FromSeconds(i)).ToLocalTime().ToLongTimeString(), font, System.Drawing.Brushes.White, ii, totalHeight, formatter);
 						formatter.Dispose();
 						break;
 					case 10:

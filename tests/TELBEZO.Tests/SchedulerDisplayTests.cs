@@ -23,11 +23,11 @@ namespace TELBEZO.Tests
         static readonly string Status = "<OverlapStatus><Instrument>" + Entry("A", 0, 30) + Entry("B", 40, 30) +
             "</Instrument><PAL>" + Entry("A", 0, 10) + Entry("B", 40, 10) + "</PAL><Resource/></OverlapStatus>";
 
-        static Bitmap Render(string drawMode)
+        static Bitmap Render(string drawMode, string status = null)
         {
             using (SchedulerDisplay display = new SchedulerDisplay())
             {
-                display.OverlapStatusXml = Status;
+                display.OverlapStatusXml = status ?? Status;
                 ((ComboBox)display.Controls.Find("cboDrawMode", true)[0]).SelectedIndex = drawMode == "Stacked" ? 1 : 0;
                 Control timeline = display.Controls.Find("overlapEngineDisplay", true)[0];
                 Bitmap bitmap = new Bitmap(400, 150);
@@ -62,6 +62,36 @@ namespace TELBEZO.Tests
                 AssertColor(Color.Black, bitmap.GetPixel(125, 36));
                 AssertColor(Color.MediumAquamarine, bitmap.GetPixel(125, 96));
                 AssertColor(Color.MediumAquamarine, bitmap.GetPixel(95, 126));
+            }
+        }
+
+        [Fact]
+        public void StackedJoinsPalEntriesThatTouch()
+        {
+            // A's second PAL entry begins when its first ends.
+            string status = Status.Replace(Entry("B", 40, 10), Entry("A", 10, 10));
+            using (Bitmap bitmap = Render("Stacked", status))
+            {
+                AssertColor(Color.LightSalmon, bitmap.GetPixel(30, 66));
+            }
+        }
+
+        [Fact]
+        public void ScrollWidthCoversTheWidestOfSeveralBlocks()
+        {
+            // The first block spans 70 s, the last one 30 s.
+            string status = "<OverlapPreview>" + Status + Status.Replace(Entry("B", 40, 30), "").Replace(Entry("B", 40, 10), "") + "</OverlapPreview>";
+            foreach (string drawMode in new[] { "Packed", "Stacked" })
+            {
+                using (SchedulerDisplay display = new SchedulerDisplay())
+                {
+                    display.OverlapStatusXml = status;
+                    ((ComboBox)display.Controls.Find("cboDrawMode", true)[0]).SelectedIndex = drawMode == "Stacked" ? 1 : 0;
+                    ScrollableControl timeline = (ScrollableControl)display.Controls.Find("overlapEngineDisplay", true)[0];
+                    using (Bitmap bitmap = new Bitmap(400, 150))
+                        timeline.DrawToBitmap(bitmap, new Rectangle(0, 0, 400, 150));
+                    Assert.Equal(141, timeline.AutoScrollMinSize.Width);
+                }
             }
         }
 
