@@ -16,6 +16,15 @@ namespace TELBEZO.Tests
             return File.ReadAllText(Path.Combine(Path.GetDirectoryName(new Uri(typeof(PreviewTests).Assembly.CodeBase).LocalPath), "data", name));
         }
 
+        /// <summary>
+        /// The sample timing with one more action block, of the given type, on the INJECT atom.
+        /// </summary>
+        internal static string TimingWithBlockOnInject(string type)
+        {
+            return Data("timing.xml").Replace("<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"/>",
+                "<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"><ActionBlock Index=\"5\" Type=\"" + type + "\" Property=\"Offset\" Value=\"2.2\"/></ATOM>");
+        }
+
         static palParseMethod Preview(string methodList, out string overlapPreview, string timing = null)
         {
             CMainEngine engine = new CMainEngine();
@@ -76,9 +85,7 @@ namespace TELBEZO.Tests
         public void ActionBlockOfAnUnknownTypeIsLeftOut()
         {
             string xml;
-            string timing = Data("timing.xml").Replace("<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"/>",
-                "<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"><ActionBlock Index=\"5\" Type=\"Robot\" Property=\"Offset\" Value=\"2.2\"/></ATOM>");
-            Assert.Equal(palParseMethod.OK, Preview(Data("method-list.xml"), out xml, timing));
+            Assert.Equal(palParseMethod.OK, Preview(Data("method-list.xml"), out xml, TimingWithBlockOnInject("Robot")));
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
             Assert.Equal(4, doc.SelectNodes("/OverlapStatus/PAL/MethodResource").Count);

@@ -157,9 +157,7 @@ namespace TELBEZO.Tests
         public void AbortRunAbortsTheDeviceAndEmptiesTheQueues()
         {
             // A second instrument step, so the two are each other's siblings.
-            string timing = Data("timing.xml").Replace("<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"/>",
-                "<ATOM value=\"INJECT(SL.Volume,Injector)\" Type=\"PAL\"><ActionBlock Index=\"5\" Type=\"Instrument\" Property=\"Offset\" Value=\"2.2\"/></ATOM>");
-            using (Host host = new Host(timing))
+            using (Host host = new Host(TimingWithBlockOnInject("Instrument")))
             {
                 Assert.Equal(palParseMethod.OK, host.Engine.AddMethodList(Data("method-list.xml")));
                 host.WaitFor("Started Sample-1");

@@ -25,13 +25,20 @@ namespace TELBEZO.Tests
 
         static Bitmap Render(string drawMode, string status = null)
         {
+            int scrollWidth;
+            return Render(drawMode, status, out scrollWidth);
+        }
+
+        static Bitmap Render(string drawMode, string status, out int scrollWidth)
+        {
             using (SchedulerDisplay display = new SchedulerDisplay())
             {
                 display.OverlapStatusXml = status ?? Status;
                 ((ComboBox)display.Controls.Find("cboDrawMode", true)[0]).SelectedIndex = drawMode == "Stacked" ? 1 : 0;
-                Control timeline = display.Controls.Find("overlapEngineDisplay", true)[0];
+                ScrollableControl timeline = (ScrollableControl)display.Controls.Find("overlapEngineDisplay", true)[0];
                 Bitmap bitmap = new Bitmap(400, 150);
                 timeline.DrawToBitmap(bitmap, new Rectangle(0, 0, 400, 150));
+                scrollWidth = timeline.AutoScrollMinSize.Width;
                 return bitmap;
             }
         }
@@ -83,15 +90,9 @@ namespace TELBEZO.Tests
             string status = "<OverlapPreview>" + Status + Status.Replace(Entry("B", 40, 30), "").Replace(Entry("B", 40, 10), "") + "</OverlapPreview>";
             foreach (string drawMode in new[] { "Packed", "Stacked" })
             {
-                using (SchedulerDisplay display = new SchedulerDisplay())
-                {
-                    display.OverlapStatusXml = status;
-                    ((ComboBox)display.Controls.Find("cboDrawMode", true)[0]).SelectedIndex = drawMode == "Stacked" ? 1 : 0;
-                    ScrollableControl timeline = (ScrollableControl)display.Controls.Find("overlapEngineDisplay", true)[0];
-                    using (Bitmap bitmap = new Bitmap(400, 150))
-                        timeline.DrawToBitmap(bitmap, new Rectangle(0, 0, 400, 150));
-                    Assert.Equal(141, timeline.AutoScrollMinSize.Width);
-                }
+                int scrollWidth;
+                using (Render(drawMode, status, out scrollWidth))
+                    Assert.Equal(141, scrollWidth);
             }
         }
 
