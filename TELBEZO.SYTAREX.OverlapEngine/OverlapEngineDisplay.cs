@@ -39,9 +39,8 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			// With no resolver, LoadXml never fetches external DTDs or entities.
 			doc.XmlResolver = null;
 			pt = AutoScrollPosition;
-			System.Threading.TimerCallback cb = OnTimer;
 			// The timer is created stopped. ShowCurrentTime starts and stops it.
-			timer = new System.Threading.Timer(cb, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+			timer = new System.Threading.Timer(OnTimer, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -239,39 +238,39 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			DateTime firstMSUTC = default(DateTime), lastEndUTC;
 			float width = 0;
 			float h = 15 * zoom;
-			XmlNodeList ms2nl = overlapStatusNode.SelectNodes("Instrument/MethodResource");
-			if (ms2nl != null && ms2nl.Count > 0)
+			XmlNodeList methodResourceNodes = overlapStatusNode.SelectNodes("Instrument/MethodResource");
+			if (methodResourceNodes != null && methodResourceNodes.Count > 0)
 			{
-				XmlNode node = ms2nl.Item(0);
+				XmlNode node = methodResourceNodes.Item(0);
 				// The span runs from the first node's start to the last node's end. This assumes
 				// the list is in time order.
 				firstMSUTC = XmlConvert.ToDateTime(node.Attributes.GetNamedItem("MethodStartUTC").Value, XmlDateTimeSerializationMode.Utc);
-				XmlNode lastNode = ms2nl.Item(ms2nl.Count - 1);
+				XmlNode lastNode = methodResourceNodes.Item(methodResourceNodes.Count - 1);
 				lastEndUTC = XmlConvert.ToDateTime(lastNode.Attributes.GetNamedItem("EndUTC").Value, XmlDateTimeSerializationMode.Utc);
 				TimeSpan s = lastEndUTC.Subtract(firstMSUTC);
 				// At zoom 1 one second is one pixel. A 5400 s span at zoom 2 is 10800 px wide.
 				width = Convert.ToSingle(s.TotalSeconds) * zoom;
 				DrawTimeGrid(gfx, width, zoom, firstMSUTC);
-				foreach (XmlNode n in ms2nl)
+				foreach (XmlNode n in methodResourceNodes)
 				{
 					DrawMethodResource(gfx, firstMSUTC, y, h, enableBorder, n, zoom, showLabel);
 					y += h;
 					// Leaves one spare row plus 1 px below the last row drawn.
 					totalHeight = Convert.ToInt32(y + h) + 1;
 					// foreach captured the instrument list when the loop started, so reassigning
-					// ms2nl here doesn't change what the outer loop visits. PAL entries sharing
-					// this ID all go on the same row.
-					ms2nl = overlapStatusNode.SelectNodes("PAL/MethodResource[@ID=\"" + n.Attributes.GetNamedItem("ID").Value + "\"]");
-					if (ms2nl != null && ms2nl.Count > 0)//PALs exists under instr
+					// methodResourceNodes here doesn't change what the outer loop visits. PAL entries
+					// sharing this ID all go on the same row.
+					methodResourceNodes = overlapStatusNode.SelectNodes("PAL/MethodResource[@ID=\"" + n.Attributes.GetNamedItem("ID").Value + "\"]");
+					if (methodResourceNodes != null && methodResourceNodes.Count > 0)//PALs exists under instr
 					{
-						for (int ms3 = 0; ms3 < ms2nl.Count; ms3++)
+						for (int i = 0; i < methodResourceNodes.Count; i++)
 						{
-							DrawMethodResource(gfx, firstMSUTC, y, h, enableBorder, ms2nl[ms3], zoom, showLabel);
+							DrawMethodResource(gfx, firstMSUTC, y, h, enableBorder, methodResourceNodes[i], zoom, showLabel);
 							// Connectors start at the second PAL entry and join each entry to the
 							// one before it.
-							if (ms3 > 0)
+							if (i > 0)
 							{
-								DrawStackedConnect(gfx, firstMSUTC, y, h, zoom, ms2nl[ms3 - 1], ms2nl[ms3]);
+								DrawStackedConnect(gfx, firstMSUTC, y, h, zoom, methodResourceNodes[i - 1], methodResourceNodes[i]);
 							}
 						}
 					}
@@ -360,9 +359,9 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 				{
 					CalculateAndDrawTimeGrid(gfx, zoom, ref firstMSUTC, ref lastEndUTC, ref width, nl);
 				}
-				foreach (XmlNode ms2Node in nl)
+				foreach (XmlNode node in nl)
 				{
-					DrawMethodResource(gfx, firstMSUTC, y, h, enableBorder, ms2Node, zoom, showLabel);
+					DrawMethodResource(gfx, firstMSUTC, y, h, enableBorder, node, zoom, showLabel);
 				}
 			}
 		}
@@ -491,7 +490,7 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 				get { return color; }
 			}
 		}
-		#region THIS IS SKELETON
+		#region Component Designer support
 
 		protected override void Dispose( bool disposing )
 		{

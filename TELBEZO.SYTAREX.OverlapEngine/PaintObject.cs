@@ -37,16 +37,15 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 		}
 
 		/// <summary>
-		/// Width supplies the top edge (y) of the bar, not its width. The bar's width comes from
-		/// the node's Duration. Brush is disposed during Paint, so a PaintObject built with it can
-		/// be painted once, and the caller must not reuse the brush.
+		/// The bar's width comes from the node's Duration. Brush is disposed during Paint, so a
+		/// PaintObject built with it can be painted once, and the caller must not reuse the brush.
 		/// </summary>
-		public PaintObject(System.Drawing.Graphics Gfx, System.DateTime FirstMSUTC, float Width, float Height, bool EnableBorder, System.Xml.XmlNode Node, float Zoom, bool ShowLabel, System.Drawing.SolidBrush Brush, string Label)
+		public PaintObject(System.Drawing.Graphics Gfx, System.DateTime FirstMSUTC, float Y, float Height, bool EnableBorder, System.Xml.XmlNode Node, float Zoom, bool ShowLabel, System.Drawing.SolidBrush Brush, string Label)
 		{
 			this.drawType = DrawType.MethodResource;
 			this.gfx = Gfx;
 			this.firstMSUTC = FirstMSUTC;
-			this.y = Width;
+			this.y = Y;
 			this.h = Height;
 			this.enableBorder = EnableBorder;
 			this.node = Node;
@@ -56,12 +55,12 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			this.brush = Brush;
 		}
 
-		public PaintObject(System.Drawing.Graphics Gfx, System.DateTime FirstMSUTC, float Width, float Height, float Zoom, System.Xml.XmlNode FirstNode, System.Xml.XmlNode SecondNode)
+		public PaintObject(System.Drawing.Graphics Gfx, System.DateTime FirstMSUTC, float Y, float Height, float Zoom, System.Xml.XmlNode FirstNode, System.Xml.XmlNode SecondNode)
 		{
 			this.drawType = DrawType.MethodResourceConnect;
 			this.gfx = Gfx;
 			this.firstMSUTC = FirstMSUTC;
-			this.y = Width;
+			this.y = Y;
 			this.h = Height;
 			this.firstNode = FirstNode;
 			this.secondNode = SecondNode;
@@ -153,13 +152,13 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 					label += " Index: " + resIdxVal;
 				}
 
-				using (System.Drawing.StringFormat stringaling = new System.Drawing.StringFormat())
+				using (System.Drawing.StringFormat stringFormat = new System.Drawing.StringFormat())
 				using (System.Drawing.Font font = new System.Drawing.Font("Arial", 5 * this.zoom))
 				{
-					stringaling.Alignment = System.Drawing.StringAlignment.Center;
-					stringaling.LineAlignment = System.Drawing.StringAlignment.Center;
+					stringFormat.Alignment = System.Drawing.StringAlignment.Center;
+					stringFormat.LineAlignment = System.Drawing.StringAlignment.Center;
 					// The label is centred on the bar, and its font scales with zoom.
-					gfx.DrawString(label, font, System.Drawing.Brushes.White, x + (w / 2), y + (h / 2), stringaling);
+					gfx.DrawString(label, font, System.Drawing.Brushes.White, x + (w / 2), y + (h / 2), stringFormat);
 				}
 			}
 		}
@@ -273,7 +272,7 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 			// this zoom. x is measured from start, hence the added offset.
 			for (float i = 0; i <= (totalWidth / zoom); i += 10)
 			{
-				float ii = (i + offset) * zoom;
+				float x = (i + offset) * zoom;
 
 				switch (startDate.Add(System.TimeSpan.FromSeconds(i)).Second)
 				{
@@ -281,14 +280,14 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 					// at the bottom edge.
 					case 0:
 						pen.DashPattern = shortDash;
-						gfx.DrawLine(pen, ii, 0, ii, totalHeight);
+						gfx.DrawLine(pen, x, 0, x, totalHeight);
 						System.Drawing.StringFormat formatter = new System.Drawing.StringFormat();
 						formatter.Alignment = System.Drawing.StringAlignment.Far;
 						formatter.LineAlignment = System.Drawing.StringAlignment.Center;
 						formatter.FormatFlags = System.Drawing.StringFormatFlags.DirectionVertical;
 
 						using (System.Drawing.Font font = new System.Drawing.Font("Arial", 5 * this.zoom))
-							gfx.DrawString(startDate.Add(System.TimeSpan.FromSeconds(i)).ToLocalTime().ToLongTimeString(), font, System.Drawing.Brushes.White, ii, totalHeight, formatter);
+							gfx.DrawString(startDate.Add(System.TimeSpan.FromSeconds(i)).ToLocalTime().ToLongTimeString(), font, System.Drawing.Brushes.White, x, totalHeight, formatter);
 						formatter.Dispose();
 						break;
 					case 10:
@@ -299,7 +298,7 @@ namespace TELBEZO.SYTAREX.OverlapEngine
 						// longDash {1,3} is the sparser dotted pattern used for the non-minute
 						// ten-second marks.
 						pen.DashPattern = longDash;
-						gfx.DrawLine(pen, ii, 0, ii, totalHeight);
+						gfx.DrawLine(pen, x, 0, x, totalHeight);
 						break;
 				}
 			}
