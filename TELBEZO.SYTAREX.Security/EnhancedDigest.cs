@@ -80,7 +80,7 @@ namespace TELBEZO.SYTAREX.Security
 				ResultSelection.Attributes.Append(newResultDigestValue);
 				ResultSelection.Attributes.Append(newResultAlgorithmType);
 
-				return docResult.OuterXml.ToString();
+				return docResult.OuterXml;
 			}
 			catch
 			{
