@@ -50,7 +50,7 @@ namespace TELBEZO.SYTAREX.Overlap
             }
         }
 
-        public string GetParamaterIndexValue(int index)
+        public string GetParameterIndexValue(int index)
         {
             // The index starts at 0, as the callers use it; a negative index throws from the list.
             if (paramList.Count == 0 || index >= paramList.Count)

@@ -464,9 +464,9 @@ namespace TELBEZO.SYTAREX.Overlap
             timingInformation.TimingInfoChanged += OnTimingInfoChanged;
 
             // Singleton - PalDriver
-            PalDriver center = PalDriver.Create(driver);
+            PalDriver palDriver = PalDriver.Create(driver);
             // Marks the driver as owned by the main engine and not by the preview path.
-            center.Owner = DriverOwner.MainEngine;
+            palDriver.Owner = DriverOwner.MainEngine;
             
             // Any exception above leaves the status at Initializing, and AddMethodList then
             // rejects every list.
@@ -503,18 +503,17 @@ namespace TELBEZO.SYTAREX.Overlap
         private void ThreadWorkerValidate(object methodList)
         {
             // methodList 생성
-            string _methodList = (string)methodList;
-            ValidateMethodList validatedList = new ValidateMethodList(_methodList);
+            ValidateMethodList validatedList = new ValidateMethodList((string)methodList);
 
             // The syringe size is read from the driver at the start of a run; lists added during a
             // Running state are checked against that same value.
             if (runStatus == palRunStatus.Idle)
             {
-                PalDriver center = PalDriver.Instance();
+                PalDriver palDriver = PalDriver.Instance();
 
-                if (center != null)
+                if (palDriver != null)
                 {
-                    syringeSize = center.SyringeSize;
+                    syringeSize = palDriver.SyringeSize;
                 }
             }
 
@@ -568,8 +567,7 @@ namespace TELBEZO.SYTAREX.Overlap
         private void ThreadWorkerPreviewValidate(object methodList)
         {
             // methodList 생성
-            string _methodList = (string)methodList;
-            ValidateMethodList validatedList = new ValidateMethodList(_methodList);
+            ValidateMethodList validatedList = new ValidateMethodList((string)methodList);
 
             List<Method> list;
             previewValidateResult = validatedList.ValidateMethods(LatestPal.Instance(), TELBEZO.SYTAREX.Overlap.TimingInformation.Instance(), out list);

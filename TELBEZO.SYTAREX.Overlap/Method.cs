@@ -12,9 +12,9 @@ namespace TELBEZO.SYTAREX.Overlap
   /// </summary>
   internal class Method
   {
-    private const string ConatinsResourceIndex = "/Method/ATOMLINE/ATOM[contains(.,\"SL.OVL.ResourceIndex\")]";
-    private const string ContainsWait_ovl = "/Method/ATOMLINE/ATOM[contains(.,\"WAIT_OVL\")]";
-    private const string ConainsSet_busy = "/Method/ATOMLINE/ATOM[contains(.,\"SET_BUSY\")]";
+    private const string ResourceIndexAtoms = "/Method/ATOMLINE/ATOM[contains(.,\"SL.OVL.ResourceIndex\")]";
+    private const string WaitOvlAtoms = "/Method/ATOMLINE/ATOM[contains(.,\"WAIT_OVL\")]";
+    private const string SetBusyAtoms = "/Method/ATOMLINE/ATOM[contains(.,\"SET_BUSY\")]";
 
     private const string DigestValue = "/Method/@DigestValue";
     private const string MethodTimingInformationID = "/Method/@TimingInformationID";
@@ -112,17 +112,17 @@ namespace TELBEZO.SYTAREX.Overlap
     #region HasOverlapAtoms
     private bool ContainsResourceIndex()
     {
-      return methodDoc.SelectNodes(ConatinsResourceIndex).Count > 0;
+      return methodDoc.SelectNodes(ResourceIndexAtoms).Count > 0;
     }
 
     private bool ContainsWaitOvl()
     {
-      return methodDoc.SelectNodes(ContainsWait_ovl).Count > 0;
+      return methodDoc.SelectNodes(WaitOvlAtoms).Count > 0;
     }
 
     private bool ContainsSetBusy()
     {
-      return methodDoc.SelectNodes(ConainsSet_busy).Count > 0;
+      return methodDoc.SelectNodes(SetBusyAtoms).Count > 0;
     }
 
     private bool IsTimingInfoAvailable()

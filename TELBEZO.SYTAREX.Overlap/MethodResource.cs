@@ -259,40 +259,40 @@ namespace TELBEZO.SYTAREX.Overlap
         {
             // The element is appended to parent before its attributes are set, so parent must
             // belong to a document. A null OwnerDocument throws here.
-            XmlElement mrAtt = parent.OwnerDocument.CreateElement("MethodResource");
-            parent.AppendChild(mrAtt);
+            XmlElement mrElement = parent.OwnerDocument.CreateElement("MethodResource");
+            parent.AppendChild(mrElement);
 
             XmlAttribute idAtt = parent.OwnerDocument.CreateAttribute("ID");
             idAtt.Value = this.extID;
-            mrAtt.Attributes.Append(idAtt);
+            mrElement.Attributes.Append(idAtt);
 
-            XmlAttribute indeAtt = parent.OwnerDocument.CreateAttribute("Index");
-            indeAtt.Value = this.index.ToString(CultureInfo.InvariantCulture);
-            mrAtt.Attributes.Append(indeAtt);
+            XmlAttribute indexAtt = parent.OwnerDocument.CreateAttribute("Index");
+            indexAtt.Value = this.index.ToString(CultureInfo.InvariantCulture);
+            mrElement.Attributes.Append(indexAtt);
 
             XmlAttribute startAtt = parent.OwnerDocument.CreateAttribute("MethodStartUTC");
             // The "o" round-trip format keeps the DateTime Kind, so UTC values are written with a
             // Z suffix.
             startAtt.Value = this.start.ToString("o");
-            mrAtt.Attributes.Append(startAtt);
+            mrElement.Attributes.Append(startAtt);
 
             XmlAttribute begAtt = parent.OwnerDocument.CreateAttribute("BeginUTC");
             begAtt.Value = this.beginTime.ToString("o");
-            mrAtt.Attributes.Append(begAtt);
+            mrElement.Attributes.Append(begAtt);
 
             XmlAttribute endAtt = parent.OwnerDocument.CreateAttribute("EndUTC");
             endAtt.Value = this.endTime.ToString("o");
-            mrAtt.Attributes.Append(endAtt);
+            mrElement.Attributes.Append(endAtt);
 
             XmlAttribute ofAtt = parent.OwnerDocument.CreateAttribute("Offset");
             ofAtt.Value = this.offset.ToString(CultureInfo.InvariantCulture);
-            mrAtt.Attributes.Append(ofAtt);
+            mrElement.Attributes.Append(ofAtt);
 
             XmlAttribute durAtt = parent.OwnerDocument.CreateAttribute("Duration");
             durAtt.Value = this.duration.ToString(CultureInfo.InvariantCulture);
-            mrAtt.Attributes.Append(durAtt);
+            mrElement.Attributes.Append(durAtt);
 
-            return mrAtt;
+            return mrElement;
         }
         #endregion
     }

@@ -152,10 +152,10 @@ namespace TELBEZO.SYTAREX.Overlap
             // resources that are still open across the WAIT_OVL.
             if (isWaitOVL)
             {
-                foreach (MethodResource method_res in methodResources)
+                foreach (MethodResource methodResource in methodResources)
                 {
-                    if ((method_res is ResourceMethodResource) && (method_res.Duration == 0))
-                        method_res.CumulativeDurationOffset += singleOffset;
+                    if ((methodResource is ResourceMethodResource) && (methodResource.Duration == 0))
+                        methodResource.CumulativeDurationOffset += singleOffset;
                 }
 
             }
@@ -202,11 +202,11 @@ namespace TELBEZO.SYTAREX.Overlap
                 if (applicationAtom != originalAtom)
                 {
                     applicationAt = new Atom(applicationAtom);
-                    methodInstrumentDuration = Convert.ToDouble(applicationAt.GetParamaterIndexValue(1), System.Globalization.CultureInfo.InvariantCulture);
+                    methodInstrumentDuration = Convert.ToDouble(applicationAt.GetParameterIndexValue(1), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    methodInstrumentDuration = Convert.ToDouble(originalAt.GetParamaterIndexValue(1), System.Globalization.CultureInfo.InvariantCulture);
+                    methodInstrumentDuration = Convert.ToDouble(originalAt.GetParameterIndexValue(1), System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 XmlNode injectDuration = atom.SelectSingleNode(ActionBlockPropertyInjectionValue);
@@ -236,9 +236,9 @@ namespace TELBEZO.SYTAREX.Overlap
 
                 // Parameter 0 from the timing data is the baseline; the method's own value minus
                 // it gives the shift, for example 20 - 15 = 5 s.
-                double applicationOffset = Convert.ToDouble(originalAt.GetParamaterIndexValue(0), System.Globalization.CultureInfo.InvariantCulture);
-                double waitOffset = Convert.ToDouble(applicationAt.GetParamaterIndexValue(0), System.Globalization.CultureInfo.InvariantCulture);
-                singleOffset = waitOffset - applicationOffset;
+                double originalWait = Convert.ToDouble(originalAt.GetParameterIndexValue(0), System.Globalization.CultureInfo.InvariantCulture);
+                double applicationWait = Convert.ToDouble(applicationAt.GetParameterIndexValue(0), System.Globalization.CultureInfo.InvariantCulture);
+                singleOffset = applicationWait - originalWait;
                 cumulativeOffset += singleOffset;
             }
         }

@@ -42,7 +42,7 @@ namespace TELBEZO.SYTAREX.Overlap
 
         // all volatile fields are assumed to be shared by multiple threads
         private volatile bool lastPALresource;
-        private int resouceIndex;
+        private int resourceIndex;
         private bool taskCompleted;
         private volatile bool stopped;
         private volatile bool aborted;
@@ -69,7 +69,7 @@ namespace TELBEZO.SYTAREX.Overlap
 
         public void SetResourceIndex(int index)
         {
-            resouceIndex = index;
+            resourceIndex = index;
         }
 
         public void ApplyResourceIndex()
@@ -78,7 +78,7 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 // The placeholder text is replaced everywhere in each atom, so this must run after
                 // SetResourceIndex and before the thread starts sending.
-                string changedAtom = ((string)atoms[i]).Replace("SL.OVL.ResourceIndex", resouceIndex.ToString());
+                string changedAtom = ((string)atoms[i]).Replace("SL.OVL.ResourceIndex", resourceIndex.ToString());
                 atoms[i] = changedAtom;
             }
         }

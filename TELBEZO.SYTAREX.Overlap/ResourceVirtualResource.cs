@@ -10,7 +10,7 @@ namespace TELBEZO.SYTAREX.Overlap
     internal class ResourceVirtualResource
     {
         private readonly ArrayList resourceIndexManagers;
-        private EventHandler<DoneEventArgs> locaLDone;
+        private EventHandler<DoneEventArgs> localDone;
         private readonly object eventLocker = new object();
 
         public ResourceVirtualResource()
@@ -152,7 +152,7 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 lock (eventLocker)
                 {
-                    locaLDone += value;
+                    localDone += value;
                 }
             }
 
@@ -160,7 +160,7 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 lock (eventLocker)
                 {
-                    locaLDone -= value;
+                    localDone -= value;
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace TELBEZO.SYTAREX.Overlap
 
         private void RaiseDone(DoneEventArgs args)
         {
-            EventHandler<DoneEventArgs> handler = this.locaLDone;
+            EventHandler<DoneEventArgs> handler = this.localDone;
             if (handler != null)
             {
                 handler(this, args);

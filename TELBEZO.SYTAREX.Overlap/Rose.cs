@@ -238,11 +238,11 @@ namespace TELBEZO.SYTAREX.Overlap
       {
         // The report is built on its own thread and joined while the lock is held, so
         // RaiseOverlapStatusChanged cannot clear the cache mid-build.
-        Thread  scheduleThread =
+        Thread  toXmlThread =
           new Thread(new ThreadStart(ToXmlThread));
-        scheduleThread.Name = "ScheduleToXmlThread";
-        scheduleThread.Start();
-        scheduleThread.Join();
+        toXmlThread.Name = "ScheduleToXmlThread";
+        toXmlThread.Start();
+        toXmlThread.Join();
 
 
         string result = string.Empty;
