@@ -31,7 +31,7 @@ namespace TELBEZO.SYTAREX.Overlap
             //OVERLAP start fit
                 if (vrInstrument.Count > 0)
                 {
-                    InstrumentMethodResource lastMethodResource = (InstrumentMethodResource)vrInstrument[vrInstrument.Count - 1];
+                    InstrumentMethodResource lastMethodResource = vrInstrument[vrInstrument.Count - 1];
 
                     DateTime lastMethodResourceEndTime = lastMethodResource.SafeEndTime;
 
@@ -154,8 +154,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 {
                     lock (syncLock)
                     {
-                        int cnt = this.vrInstrument.Count;
-                        result = (cnt == 0);
+                        result = (this.vrInstrument.Count == 0);
                     }
                 }
 #if debug

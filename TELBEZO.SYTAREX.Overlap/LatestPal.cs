@@ -79,8 +79,7 @@ namespace TELBEZO.SYTAREX.Overlap
       XmlNode numberOfBlocks = doc.SelectSingleNode(noOfBlocks);
       var resources = Convert.ToInt32(numberOfResources.FirstChild.Value, CultureInfo.InvariantCulture);
       var blocks = Convert.ToInt32(numberOfBlocks.FirstChild.Value, CultureInfo.InvariantCulture);
-      int maxResourceIndex = resources * blocks;
-      return maxResourceIndex;
+      return resources * blocks;
     }
 
     #region IDisposable Members

@@ -52,8 +52,6 @@ namespace TELBEZO.SYTAREX.Overlap
       // A method counts as overlap only if all three atoms are present. If any one is missing, it
       // is Normal.
       containsOverlapatoms = ContainsResourceIndex() && ContainsSetBusy() && ContainsWaitOvl();
-      localLatestPal = latestPal;
-      localTimingInfo = timingInfo;
       // Each instance gets a new ID, so two methods built from the same XML are still distinct.
       // The shared digest is what identifies them as the same method.
       internalID = Guid.NewGuid();
@@ -93,8 +91,7 @@ namespace TELBEZO.SYTAREX.Overlap
     /// </summary>
     private void CreateAtomList()
     {
-      AtomParser atomParser = null;
-      atomParser = AtomParser.Instance();
+      AtomParser atomParser = AtomParser.Instance();
       if (atomParser != null)
       {
         string executionListXml, actionBlockXml;
@@ -104,7 +101,6 @@ namespace TELBEZO.SYTAREX.Overlap
           localAtomList = new AtomList(actionBlockXml);
         }
       }
-      return;
     }
 
     public palParseMethod Valid { get { return (palParseMethod)methodValid; } }

@@ -46,8 +46,7 @@ namespace TELBEZO.SYTAREX.Overlap
       sc.Add(string.Empty, pathToXsd);
       doc.Schemas = sc;
       doc.LoadXml(xmlMethodList);
-      ValidationEventHandler eventHandler = SchemaValidationHandler;
-      doc.Validate(eventHandler);
+      doc.Validate(SchemaValidationHandler);
     }
 
     #endregion Constructor

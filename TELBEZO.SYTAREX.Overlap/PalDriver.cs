@@ -113,7 +113,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 try
                 {
                     ptr = Marshal.GetIUnknownForObject(localDriver);
-                    Guid guid = new Guid("4F6A9DA4-D6F1-4DE2-8359-92BDBFC9A685");
+                    Guid guid = typeof(caldeRen.Control).GUID;
                     int hr = Marshal.QueryInterface(ptr, ref guid, out intPointer);
                     // An HRESULT of 0 (S_OK) means the object supports the interface.
                     if (hr == 0)
@@ -410,7 +410,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 case palStatus.palStatusDisconnected:
                 case palStatus.palStatusMethError:
                 case palStatus.palStatusError:
-                    localError = (palLastError) (((int) error) + 1000);
+                    localError = (palLastError) ((int) error + (int) LastErrorOffset.Status);
                     localDescription = description;
                     return;
                 default:
@@ -594,7 +594,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 case palError.palErrorValveSerCom:
                 case palError.palErrorObjectName:
                 case palError.palErrorUnknown:
-                    localError = (palLastError) (((int) error) + 2000);
+                    localError = (palLastError) ((int) error + (int) LastErrorOffset.Error);
                     localDescription = description;
                     return;
                 default:

@@ -78,8 +78,7 @@ namespace TELBEZO.SYTAREX.Overlap
             {
                 // The placeholder text is replaced everywhere in each atom, so this must run after
                 // SetResourceIndex and before the thread starts sending.
-                string changedAtom = ((string)atoms[i]).Replace("SL.OVL.ResourceIndex", resourceIndex.ToString());
-                atoms[i] = changedAtom;
+                atoms[i] = atoms[i].Replace("SL.OVL.ResourceIndex", resourceIndex.ToString());
             }
         }
 
@@ -336,7 +335,7 @@ namespace TELBEZO.SYTAREX.Overlap
                         // Each wait gets whatever is left of the whole step's budget, not a fixed
                         // time per atom. With Duration 60, a margin of 5 and 50 s elapsed, the
                         // next atom may wait 15 s.
-                        double maxWaitTime = this.Duration + Convert.ToDouble(this.SchedulingSafetyMargin) - elapsedTime;
+                        double maxWaitTime = this.Duration + this.SchedulingSafetyMargin - elapsedTime;
 
                         // When the wait runs out, CANCEL is sent and the timeout is passed on for
                         // reporting.
@@ -378,7 +377,7 @@ namespace TELBEZO.SYTAREX.Overlap
             bool durationOk = false;
 
             double elapsedTime = runMonitor.Elapsed.TotalSeconds;
-            double maxWaitTime = this.Duration + Convert.ToDouble(this.SchedulingSafetyMargin);
+            double maxWaitTime = this.Duration + this.SchedulingSafetyMargin;
             // Exceeding the budget is reported as a durationExceeded error; equal to the budget
             // still counts as over.
             durationOk = elapsedTime < maxWaitTime;

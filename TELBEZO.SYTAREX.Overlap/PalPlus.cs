@@ -108,11 +108,9 @@ namespace TELBEZO.SYTAREX.Overlap
 			{
                 case caldeRen.palError.palErrOK:
 					{
-						// A null char array makes TrimEnd strip trailing white space.
-						string currentValue = description.TrimEnd((char[])null);
 						// The size is stored before the event is set, so a thread woken by
 						// syringeReply reads the new value.
-						mSyringe = currentValue;
+						mSyringe = description.TrimEnd();
 						syringeReply.Set();
 						break;
 					}
@@ -129,8 +127,7 @@ namespace TELBEZO.SYTAREX.Overlap
         {
             get
             {
-                palConnect retVal = (palConnect)localIControl.Configured;
-                return retVal;
+                return (palConnect)localIControl.Configured;
             }
         }
 

@@ -116,8 +116,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 {
                     lock (syncLock)
                     {
-                        int cnt = this.vrPAL.Count;
-                        result = (cnt == 0);
+                        result = (this.vrPAL.Count == 0);
                     }
                 }
 #if debug

@@ -125,8 +125,7 @@ namespace TELBEZO.SYTAREX.Overlap
                 if (resourceList != null)
                     lock (syncLock)
                     {
-                        int count = resourceList.Count;
-                        result = (count == 0);
+                        result = (resourceList.Count == 0);
                     }
                 return result;
             }

@@ -167,9 +167,7 @@ namespace TELBEZO.SYTAREX.Overlap
         public XmlNode OverlapMethod(string ID)
         {
             // The ID is put into the XPath as text, so a double quote in it breaks the query.
-            XmlNode node = timingInfoDoc.SelectSingleNode("/TimingInformation/OverlapMethod[@TimingInformationID=\"" + ID + "\"]");
-
-            return node;
+            return timingInfoDoc.SelectSingleNode("/TimingInformation/OverlapMethod[@TimingInformationID=\"" + ID + "\"]");
         }
 
         #region TimingInfoChanged Event

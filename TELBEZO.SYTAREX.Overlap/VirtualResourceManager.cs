@@ -75,10 +75,8 @@ namespace TELBEZO.SYTAREX.Overlap
         //The return is a future time for overlap start that fits the method's needs
         public DateTime FindFit(MethodResources methodResources)
         {
-            DateTime startFitTime = new DateTime();
-            startFitTime = DateTime.UtcNow.Add(new TimeSpan(0, 0, 5));
-            DateTime result = FindFit(methodResources, startFitTime);
-            return result;
+            DateTime startFitTime = DateTime.UtcNow.Add(new TimeSpan(0, 0, 5));
+            return FindFit(methodResources, startFitTime);
         }
         public void Stop()
         {

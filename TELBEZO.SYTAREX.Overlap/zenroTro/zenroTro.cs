@@ -9,7 +9,7 @@ namespace zenroTro
 	/// No InterfaceType is given, so the interface is treated as dual. Member order therefore fixes
 	/// the vtable slots and must stay as declared. The GUID ties this type to one COM interface.
 	/// </summary>
-	[TypeLibType(((short)16))]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	[Guid("2527E43F-303C-4039-BCF8-0CDF85D5A13A")]
 	[ComImport()]
 	public interface clsLibrary___v0
@@ -92,7 +92,7 @@ namespace zenroTro
 	/// Same members and DispIds as clsLibrary___v0 but a different GUID, so each is a separate COM
 	/// interface. A change to one declaration does not reach the other two.
 	/// </summary>
-	[TypeLibType(((short)16))]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	[Guid("EF64764E-44E1-4EBD-B78C-97D143D19C84")]
 	[ComImport()]
 	public interface clsLibrary___v1
@@ -153,7 +153,7 @@ namespace zenroTro
 	/// <summary>
 	/// A third interface with identical members, told apart from the others only by its GUID.
 	/// </summary>
-	[TypeLibType(((short)16))]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	[Guid("F46F8D17-7F07-482B-A319-508B1185DEE0")]
 	[ComImport()]
 	public interface clsLibrary___v2
