@@ -405,16 +405,16 @@ namespace TELBEZO.SYTAREX.Overlap
                 string[] actionBlockListParts = atomValue.Split(delims);
                 // Indexes the action-block parts with the method's part count, so the two atoms
                 // must have the same number of commas.
-                for (int parts = 0; parts < methodParts.Length; parts++)
+                for (int part = 0; part < methodParts.Length; part++)
                 {
                     bool found = false;
                     foreach (MethodArgument argument in arguments)
                     {
                         // If the old atom value has a placeholder in it...
-                        if (methodParts[parts].EndsWith("SL." + argument.Name))
+                        if (methodParts[part].EndsWith("SL." + argument.Name))
                         {
                             // ...we stick the method coordinate argument value in.
-                            newActionBlockAtom.Append(methodParts[parts]);
+                            newActionBlockAtom.Append(methodParts[part]);
                             found = true;
                             break;
                         }
@@ -424,10 +424,10 @@ namespace TELBEZO.SYTAREX.Overlap
                     {
                         // AtomValue has already replaced the resource-index placeholder with "1",
                         // so that replacement is stored back here.
-                        newActionBlockAtom.Append(actionBlockListParts[parts]);
+                        newActionBlockAtom.Append(actionBlockListParts[part]);
                     }
 
-                    if (parts != methodParts.Length - 1)
+                    if (part != methodParts.Length - 1)
                     {
                         newActionBlockAtom.Append(",");
                     }

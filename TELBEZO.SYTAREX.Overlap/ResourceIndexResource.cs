@@ -55,12 +55,12 @@ namespace TELBEZO.SYTAREX.Overlap
                     // in the list. Nothing starts until some other event removes it.
                     if (!resourceMethodResource.Running && !resourceMethodResource.Aborted && !resourceMethodResource.Stopped)
                     {
-                        StringBuilder temp = new StringBuilder("Starting ID: ");
-                        temp.Append(resourceMethodResource.ExternalID);
-                        temp.Append(" Begin: ");
-                        temp.Append(resourceMethodResource.BeginTime.ToString());
-                        temp.Append(" End: ");
-                        temp.Append(resourceMethodResource.EndTime.ToString());
+                        StringBuilder begin = new StringBuilder("Starting ID: ");
+                        begin.Append(resourceMethodResource.ExternalID);
+                        begin.Append(" Begin: ");
+                        begin.Append(resourceMethodResource.BeginTime.ToString());
+                        begin.Append(" End: ");
+                        begin.Append(resourceMethodResource.EndTime.ToString());
                         // Subscribes before Run so that a completion raised during Run is not
                         // missed. The handler removes itself when it fires.
                         resourceMethodResource.ScheduleTaskCompleted += new EventHandler<ScheduleTaskCompletedArgs>(OnScheduleTaskCompleted);
@@ -68,11 +68,11 @@ namespace TELBEZO.SYTAREX.Overlap
                     }
                     else
                     {
-                        StringBuilder temp = new StringBuilder();
-                        temp.AppendFormat("Skipping Task: Running: {0} ", resourceMethodResource.Running);
-                        temp.AppendFormat("Aborted: {0} ", resourceMethodResource.Aborted);
-                        temp.AppendFormat("Stopped: {0} ", resourceMethodResource.Stopped);
-                        Debug.LogWarning(temp.ToString());
+                        StringBuilder status = new StringBuilder();
+                        status.AppendFormat("Skipping Task: Running: {0} ", resourceMethodResource.Running);
+                        status.AppendFormat("Aborted: {0} ", resourceMethodResource.Aborted);
+                        status.AppendFormat("Stopped: {0} ", resourceMethodResource.Stopped);
+                        Debug.LogWarning(status.ToString());
                     }
                 }
             }
